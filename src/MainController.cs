@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Assets.SimpleLocalization;
-using Crosstales.B3D;
 using XenStudio.UI;
 using UnityEngine.Events;
 using UnityEngine.Networking;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 
 using Assets.SimpleLocalization;
-using Michsky.UI.ModernUIPack;
 
 using UnityEngine;
 using UnityEngine.UI;
