@@ -271,10 +271,10 @@ public class ReadController : MonoBehaviour {
 			var recordingFile = Path.Combine(_userProfileDir, "Eye Cue Users/Recordings/" + _selectedUser + "/" +
 				result.dateTime.Replace(":", "_") + ".res");
 			ES3.Save("recording", _audioSource.clip, recordingFile);
-			// Saved without a path, so this goes to the default save file, not the user's file.
-			ES3.Save("hasRecording", true);
+			// Saved in the user's file, where the results screen looks for it.
+			ES3.Save("hasRecording", true, _userFile);
 		} else {
-			ES3.Save("hasRecording", false);
+			ES3.Save("hasRecording", false, _userFile);
 		}
 	}
 

@@ -713,9 +713,13 @@ public class ResultController : MonoBehaviour, IEnhancedScrollerDelegate
                     if (_userOperationMode == "ADD") {
                         ES3.Save<List<ResultStruct>>("results", new List<ResultStruct>(), _newFile);
                     } else {
-                        // Rename moves only the results file; recordings stay under the old user
-                        // name's folder.
+                        // Rename moves the results file and the user's recordings folder.
                         File.Move (_userFile, _newFile);
+
+                        string recordingsDir = Path.Combine(_userProfileDir, "Eye Cue Users/Recordings/");
+                        if (Directory.Exists (recordingsDir + _selectedUser)) {
+                            Directory.Move (recordingsDir + _selectedUser, recordingsDir + name);
+                        }
                     }
 
                     _selectedUser = name;
@@ -739,13 +743,15 @@ public class ResultController : MonoBehaviour, IEnhancedScrollerDelegate
                 break;
 
             case "CONFIRM_DELETE":
-                // Only the results file is removed. The dropdown is rebuilt, but the results list
-                // is not reloaded here.
+                // Only the results file is removed. The dropdown and the results list are rebuilt,
+                // and the cleared selection is stored.
                 if (File.Exists (_userFile)) {
                     File.Delete (_userFile);
 
                     _selectedUser = "";
+                    PlayerPrefs.SetString ("selectedUser", _selectedUser);
                     LoadUsers ();
+                    LoadResults ();
 
                     UserPromptPanel.SetActive (false);
                 }

@@ -1,5 +1,6 @@
 // Stand-in for PDFjet.NET: the members the results screen calls, drawing with PDFsharp. The PDF core fonts and the CJK
-// font names map to Debian's fonts-liberation and fonts-droid-fallback; text that a font lacks takes its fallback font.
+// font names map to Debian's fonts-liberation, fonts-arphic-bsmi00lp and fonts-arphic-gbsn00lp; text that a font lacks
+// takes its fallback font.
 // Positions are in points from the top left; TextLine's is its baseline.
 using System;
 using System.Collections.Generic;
@@ -108,7 +109,8 @@ namespace PDFjet.NET
         {
             public FontResolverInfo ResolveTypeface(string familyName, bool bold, bool italic) => new FontResolverInfo(
                 familyName == "Helvetica" ? (bold ? "liberation/LiberationSans-Bold" : "liberation/LiberationSans-Regular")
-                : familyName == "Courier" ? "liberation/LiberationMono-Regular" : "droid/DroidSansFallbackFull");
+                : familyName == "Courier" ? "liberation/LiberationMono-Regular"
+                : familyName == "STHeitiSC-Light" ? "arphic-gbsn00lp/gbsn00lp" : "arphic-bsmi00lp/bsmi00lp");
 
             public byte[] GetFont(string faceName) => File.ReadAllBytes("/usr/share/fonts/truetype/" + faceName + ".ttf");
         }
