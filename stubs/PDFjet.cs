@@ -137,14 +137,15 @@ namespace PDFjet.NET
         public void DrawOn(Page page) => page.Graphics.DrawImage(_image, _x, _y, _image.PixelWidth * _scale, _image.PixelHeight * _scale);
     }
 
-    public class TextLine
+    // What TextLine and TextBox share: a font, a fallback font for characters it lacks, the text and a position.
+    public abstract class TextBlock
     {
-        readonly Font _font;
-        readonly string _text;
-        Font _fallback;
-        float _x, _y;
+        protected readonly Font _font;
+        protected readonly string _text;
+        protected Font _fallback;
+        protected float _x, _y;
 
-        public TextLine(Font font, string text)
+        protected TextBlock(Font font, string text)
         {
             _font = font;
             _text = text;
@@ -156,32 +157,25 @@ namespace PDFjet.NET
         {
             _x = x;
             _y = y;
+        }
+    }
+
+    public class TextLine : TextBlock
+    {
+        public TextLine(Font font, string text) : base(font, text)
+        {
         }
 
         public void DrawOn(Page page) => PDF.Text(page.Graphics, _text, _font, _fallback, 0, _x, _y, XStringFormats.BaseLineLeft);
     }
 
     // Lines of text, wrapped at spaces (or anywhere in a word too long for a line) to the page's right margin.
-    public class TextBox
+    public class TextBox : TextBlock
     {
         const double Width = 500.0;
-        readonly Font _font;
-        readonly string _text;
-        Font _fallback;
-        float _x, _y;
 
-        public TextBox(Font font, string text)
+        public TextBox(Font font, string text) : base(font, text)
         {
-            _font = font;
-            _text = text;
-        }
-
-        public void SetFallbackFont(Font fallbackFont) => _fallback = fallbackFont;
-
-        public void SetPosition(float x, float y)
-        {
-            _x = x;
-            _y = y;
         }
 
         public void SetNoBorders()

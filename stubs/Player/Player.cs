@@ -100,8 +100,8 @@ public static class Player
     {
         var screen = new StringBuilder("== " + Engine.SceneName + " ==\n");
         var cover = Find(_cover);
-        var shown = Engine.Objects.Where(o => o.ActiveInHierarchy && !Inside<CellController>(o) && !Inside<ResultCellView>(o)
-            && (cover?.ActiveInHierarchy != true || o == cover || Inside(o, cover))).ToList();
+        var shown = Engine.Objects.Where(o => o.ActiveInHierarchy && !Inside(o, p => p.Components.Any(c => c is CellController || c is ResultCellView))
+            && (cover?.ActiveInHierarchy != true || o == cover || Inside(o, p => p == cover))).ToList();
         screen.AppendLine("panels: " + string.Join(", ", shown.Where(o => o.name.EndsWith("Panel")).Select(o => o.name)));
         foreach (var o in shown)
         {
@@ -220,11 +220,8 @@ public static class Player
         }
     }
 
-    static bool Inside<T>(GameObject o) where T : Component =>
-        o.transform.Parent != null && (o.transform.Parent.gameObject.Components.Any(c => c is T) || Inside<T>(o.transform.Parent.gameObject));
-
-    static bool Inside(GameObject o, GameObject parent) =>
-        o.transform.Parent != null && (o.transform.Parent.gameObject == parent || Inside(o.transform.Parent.gameObject, parent));
+    static bool Inside(GameObject o, Func<GameObject, bool> parent) =>
+        o.transform.Parent != null && (parent(o.transform.Parent.gameObject) || Inside(o.transform.Parent.gameObject, parent));
 
     static List<ResultCellView> Rows() => Engine.Objects.Where(o => o.ActiveInHierarchy).SelectMany(o => o.Components.OfType<ResultCellView>()).ToList();
 
