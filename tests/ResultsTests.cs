@@ -24,9 +24,7 @@ public class ResultsTests : PlayerTest
     public void NewUserWithoutFileGetsAnEmptyOne()
     {
         StartWithUsers("Ann");
-        PlayerPrefs.SetString("selectedUser", "Cy");
-        Player.Start();
-        Do("press Results", "pick UsersDropdown 1");
+        Do("press Results");
         File.Delete(UserFile("Ann"));
         Do("pick UsersDropdown 0", "pick UsersDropdown 1");
         Assert.Empty(ES3.Load<List<ResultStruct>>("results", UserFile("Ann")));
