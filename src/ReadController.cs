@@ -227,7 +227,7 @@ public class ReadController : MonoBehaviour {
 			_audioSource.clip.GetData(soundData, 0);
 
 			float[] newData = new float[position];
-			System.Array.Copy(soundData, newData, newData.Length - 1);
+			System.Array.Copy(soundData, newData, newData.Length);
 
 			_audioSource.clip = AudioClip.Create("playRecordClip", newData.Length, 1, 22050, false);
 			_audioSource.clip.SetData(newData, 0);

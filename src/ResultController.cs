@@ -750,6 +750,7 @@ public class ResultController : MonoBehaviour, IEnhancedScrollerDelegate
 
                     _selectedUser = "";
                     PlayerPrefs.SetString ("selectedUser", _selectedUser);
+                    _userFile = Path.Combine(_userProfileDir, "Eye Cue Users/" + _selectedUser + ".res");
                     LoadUsers ();
                     LoadResults ();
 
