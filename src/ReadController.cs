@@ -99,11 +99,10 @@ public class ReadController : MonoBehaviour {
 
 		// setup color pattern grid
 		var random = new System.Random();
-		// One random 0/1 digit per cell, 10 rows by 11 columns to match _rows and _cols; it is
-		// built once per scene load and saved with the result.
-		for (var i = 0; i < 10; i++) {
+		// One random 0/1 digit per cell; it is built once per scene load and saved with the result.
+		for (var i = 0; i < _rows; i++) {
 			var cp = "";
-			for (var j = 0; j < 11; j++) {
+			for (var j = 0; j < _cols; j++) {
 				cp += random.Next(0, 2).ToString();
 			}
 			_colorPattern.Add(cp);
@@ -256,7 +255,7 @@ public class ReadController : MonoBehaviour {
 		result.hasColorGlasses = _hasColorGlasses;
 		result.hasSpace = _hasSpace;
 		result.characters = _characterSets[_characterChoice];
-		result.color = (Color32)_colorChoices[_colorChoice];
+		result.color = _colorChoices[_colorChoice];
 		result.remarks = RemarksInput.text;
 		result.grid = _finalGrid;
 		result.colorPattern = _colorPattern;
