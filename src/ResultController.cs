@@ -188,12 +188,10 @@ public class ResultController : MonoBehaviour, IEnhancedScrollerDelegate
         List<int> hits = new List<int>();
         List<int> positions = new List<int>();
 
-        ResultStruct rs = new ResultStruct();
-
         ResultCellView view = cellView as ResultCellView;
         _selectedResultIndex = view.index;
 
-        rs = _resultRecords[_selectedResultIndex];
+        ResultStruct rs = _resultRecords[_selectedResultIndex];
 
         Title1Text.text = rs.type == "read" ? LocalizationManager.Localize("Main.Read") : LocalizationManager.Localize("Main.Find");
         Title2Text.text = rs.dateTime;
@@ -551,7 +549,7 @@ public class ResultController : MonoBehaviour, IEnhancedScrollerDelegate
     /// first to fill that string. Index i*11+j matches the flat grid index used in
     /// CellViewSelected.
     /// </summary>
-    public List<List<Cell>> _GetData(Font f1, int colorInt, ResultStruct result)
+    public List<List<Cell>> _GetData(Font font, int colorInt, ResultStruct result)
     {
         List<int> hits = new List<int>();
 
@@ -565,7 +563,7 @@ public class ResultController : MonoBehaviour, IEnhancedScrollerDelegate
             List<Cell> row = new List<Cell> ();
 
             for (int j = 0; j < 11; j++) {
-                Cell cell = new Cell(f1);
+                Cell cell = new Cell(font);
 
                 string str = _drawGridString.Substring(i * 11 + j, 1);
                 cell.SetText(str);
@@ -702,19 +700,19 @@ public class ResultController : MonoBehaviour, IEnhancedScrollerDelegate
                 name = PromptInput.text.Trim();
 
                 if (name != "") {
-                    string _newFile = Path.Combine(_userProfileDir, "Eye Cue Users/" + name + ".res");
+                    string newFile = Path.Combine(_userProfileDir, "Eye Cue Users/" + name + ".res");
 
-                    if (File.Exists (_newFile)) {
+                    if (File.Exists (newFile)) {
                         PromptWarning.text = "This user already exists.";
 
                         return;
                     }
 
                     if (_userOperationMode == "ADD") {
-                        ES3.Save<List<ResultStruct>>("results", new List<ResultStruct>(), _newFile);
+                        ES3.Save<List<ResultStruct>>("results", new List<ResultStruct>(), newFile);
                     } else {
                         // Rename moves the results file and the user's recordings folder.
-                        File.Move (_userFile, _newFile);
+                        File.Move (_userFile, newFile);
 
                         string recordingsDir = Path.Combine(_userProfileDir, "Eye Cue Users/Recordings/");
                         if (Directory.Exists (recordingsDir + _selectedUser)) {
